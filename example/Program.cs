@@ -50,7 +50,7 @@ public static class Program
     }
 
     // Runs one line, then a frame, and more while the activity's answers wait; prints what came
-    // on (+) and went off (-) in view.
+    // on (+) and went off (-) in view, and the texts shown anew.
     public static void Command(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -59,6 +59,7 @@ public static class Program
             return;
         }
         HashSet<GameObject> before = Shown();
+        Dictionary<GameObject, string> textsBefore = Texts();
         built = false;
         int frames = 1;
         try
@@ -117,6 +118,10 @@ public static class Program
         {
             Console.WriteLine("- " + off.name);
         }
+        foreach (KeyValuePair<GameObject, string> text in Texts().Where(text => after.Contains(text.Key) && (!before.Contains(text.Key) || textsBefore[text.Key] != text.Value)))
+        {
+            Console.WriteLine(text.Key.name + " shows " + text.Value);
+        }
     }
 
     // In one set and not the other, and its parent not changed with it.
@@ -138,6 +143,11 @@ public static class Program
         }
         Input.mousePosition = button.transform.position;
         Input.mouseButtonDown = true;
+    }
+
+    static Dictionary<GameObject, string> Texts()
+    {
+        return EngineHost.objects.Where(found => found.GetComponent<TextMesh>() != null).ToDictionary(found => found, found => found.GetComponent<TextMesh>().text);
     }
 
     // In view: active, switched on, and not moved away (999 up) from the camera.
