@@ -105,11 +105,11 @@ public static class Program
         {
             EngineHost.RunFrame();
         }
-        HashSet<GameObject> after = Shown();
         if (built)
         {
             return;
         }
+        HashSet<GameObject> after = Shown();
         foreach (GameObject on in after.Where(found => Changed(found, after, before)))
         {
             Console.WriteLine("+ " + on.name + " at " + on.transform.position);
