@@ -329,7 +329,9 @@ public class MainConfig : MonoBehaviour
         parameters2.Add("level_random", 0);
         parameters2.Add("result", "win");
         parameters2.Add("time", (int)levelTime);
-        parameters2.Add("progress(enemyHPcurrent)" , (int)(players[1].transform.parent.gameObject.GetComponent<Stats>().hp / players[1].transform.parent.gameObject.GetComponent<Stats>().maxHp * 100));
+        if (StoryMode || multiplayerMode) {
+            parameters2.Add("progress(enemyHPcurrent)" , (int)(players[1].transform.parent.gameObject.GetComponent<Stats>().hp / players[1].transform.parent.gameObject.GetComponent<Stats>().maxHp * 100));
+        }
 
         gameEnd = true;
         // Find returns null when Canvas is already inactive, for example while paused, hence the

@@ -15,7 +15,7 @@ public class SDKManager : MonoBehaviour
     {
         if (instance == null)
         {
-            instance = new SDKManager();
+            instance = FindObjectOfType<SDKManager>() ?? new SDKManager();
         }
         return instance;
     }
@@ -25,7 +25,7 @@ public class SDKManager : MonoBehaviour
         // The fixed name lets native code send its ad callbacks to this object by name. A second
         // copy is destroyed at once so only the first one survives scene loads.
         gameObject.name = "SDKManager";
-        if (instance)
+        if (instance && instance != this)
         {
             DestroyImmediate(gameObject);
         }

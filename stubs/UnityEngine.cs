@@ -130,6 +130,12 @@ namespace UnityEngine
             EngineHost.objects.Remove(gone);
         }
 
+        // A script of the type on an active object, whether or not its Awake has run.
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            return EngineHost.objects.Where(found => found.activeInHierarchy).SelectMany(found => found.components).OfType<T>().FirstOrDefault();
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             ((GameObject)target).kept = true;

@@ -98,6 +98,16 @@ public class JobTests
         Assert.Contains("activity.closeBanner(201)", printed);
     }
 
+    // 3, in survival, whose players may hold the hero alone
+    [Fact]
+    public void SurvivalWin_ShowsTheVictoryScreen()
+    {
+        Play("survival 1");
+        Config.players = new[] { Config.players[0] };
+        Run("hit Enemy1 100", "hit Enemy2 100");
+        Assert.True(BeforeCamera("victoryMainPrefab"));
+    }
+
     // 4
     [Theory]
     [InlineData("chest", "b_destroyParent", "ChestOpenInGame(Clone)")]
@@ -263,6 +273,21 @@ public class JobTests
         Assert.Same(first, SDKManager.GetInstance());
         Assert.Same(first, GameObject.Find("SDKManager").GetComponent<SDKManager>());
         Assert.Equal(1, EngineHost.objects.Count(found => found.name == "SDKManager"));
+    }
+
+    // 16, asked for from an Awake that runs before the manager's own
+    [Fact]
+    public void SdkManager_GetInstanceBeforeItsAwakeReturnsTheScenesCopy()
+    {
+        GameObject scene = new GameObject("scene");
+        scene.active = false;
+        scene.AddComponent<EarlyCaller>();
+        GameObject sdk = new GameObject("SDKManager");
+        sdk.transform.parent = scene.transform;
+        SDKManager manager = sdk.AddComponent<SDKManager>();
+        scene.active = true;
+        Assert.Same(manager, EarlyCaller.found);
+        Assert.True(manager && SDKManager.GetInstance() == manager);
     }
 
     // 17
@@ -440,5 +465,16 @@ public class JobTests
         int[] drawn = EngineHost.objects.Where(found => found.name != "weaponHere(Clone)" && found.name.StartsWith("weapon") && found.name.EndsWith("(Clone)")).Select(found => int.Parse(found.name.Substring(6, found.name.Length - 13))).ToArray();
         Assert.Equal(min, drawn.Min());
         Assert.Equal(max, drawn.Max());
+    }
+}
+
+// A script whose Awake asks for the SDK manager.
+public class EarlyCaller : MonoBehaviour
+{
+    public static SDKManager found;
+
+    void Awake()
+    {
+        found = SDKManager.GetInstance();
     }
 }
