@@ -37,8 +37,7 @@ public class MainConfig : MonoBehaviour
         PlayerPrefs.SetInt("numLvlPlayer", PlayerPrefs.GetInt("numLvlPlayer") + 1);
 
         //统计
-        Dictionary<string, object> parameters = null;
-        parameters = new Dictionary<string, object>();
+        Dictionary<string, object> parameters = new Dictionary<string, object>();
         // Only one mode flag may be true. A second one would Add "level_number" again, and
         // Dictionary.Add throws on a duplicate key.
         if (StoryMode) {
@@ -141,9 +140,8 @@ public class MainConfig : MonoBehaviour
                         // timeScale persists across scene loads, so it is reset to 1 before
                         // leaving. Otherwise the pause would carry into the menu.
                         Time.timeScale = 1;
-                        Dictionary<string, object> parameters2 = null;
 						Debug.Log(StoryMode.ToString() + "   " + multiplayerMode.ToString() + "   " + survival.ToString());
-                        parameters2 = new Dictionary<string, object>();
+                        Dictionary<string, object> parameters2 = new Dictionary<string, object>();
                         if (StoryMode) {
                             parameters2.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
                             parameters2.Add("level_name", "Story");
@@ -311,8 +309,7 @@ public class MainConfig : MonoBehaviour
 
     public void Victory()
     {
-        Dictionary<string, object> parameters2 = null;
-        parameters2 = new Dictionary<string, object>();
+        Dictionary<string, object> parameters2 = new Dictionary<string, object>();
         if (StoryMode) {
             parameters2.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
             parameters2.Add("level_name", "Story");
@@ -445,8 +442,7 @@ public class MainConfig : MonoBehaviour
 
     public void Defeat()
     {
-        Dictionary<string, object> parameters2 = null;
-        parameters2 = new Dictionary<string, object>();
+        Dictionary<string, object> parameters2 = new Dictionary<string, object>();
         if (StoryMode) {
             parameters2.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
             parameters2.Add("level_name", "Story");
