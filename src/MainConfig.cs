@@ -141,27 +141,27 @@ public class MainConfig : MonoBehaviour
                         // leaving. Otherwise the pause would carry into the menu.
                         Time.timeScale = 1;
 						Debug.Log(StoryMode.ToString() + "   " + multiplayerMode.ToString() + "   " + survival.ToString());
-                        Dictionary<string, object> parameters2 = new Dictionary<string, object>();
+                        Dictionary<string, object> parameters = new Dictionary<string, object>();
                         if (StoryMode) {
-                            parameters2.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
-                            parameters2.Add("level_name", "Story");
+                            parameters.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
+                            parameters.Add("level_name", "Story");
                         }
                         if (multiplayerMode) {
-                            parameters2.Add("level_number", 0);
-                            parameters2.Add("level_name", "Multiplayer");
+                            parameters.Add("level_number", 0);
+                            parameters.Add("level_name", "Multiplayer");
                         }
                         if (survival) {
-                            parameters2.Add("level_number", 0);
-                            parameters2.Add("level_name", "Survival");
+                            parameters.Add("level_number", 0);
+                            parameters.Add("level_name", "Survival");
                         }
-                        parameters2.Add("level_count", PlayerPrefs.GetInt("numLvlPlayer"));
-                        parameters2.Add("level_random", 0);
-                        parameters2.Add("result", "leave");
-                        parameters2.Add("time", (int)levelTime);
+                        parameters.Add("level_count", PlayerPrefs.GetInt("numLvlPlayer"));
+                        parameters.Add("level_random", 0);
+                        parameters.Add("result", "leave");
+                        parameters.Add("time", (int)levelTime);
                         if (StoryMode || multiplayerMode) {
                             // Survival is skipped here. Story and multiplayer need players[1] to
                             // have a parent carrying Stats.
-                            parameters2.Add("progress(enemyHPcurrent)" , (int)(players[1].transform.parent.gameObject.GetComponent<Stats>().hp / players[1].transform.parent.gameObject.GetComponent<Stats>().maxHp * 100));
+                            parameters.Add("progress(enemyHPcurrent)" , (int)(players[1].transform.parent.gameObject.GetComponent<Stats>().hp / players[1].transform.parent.gameObject.GetComponent<Stats>().maxHp * 100));
                         }
 
                         // The scene switch is not immediate, so the ad request below still runs in
@@ -309,25 +309,25 @@ public class MainConfig : MonoBehaviour
 
     public void Victory()
     {
-        Dictionary<string, object> parameters2 = new Dictionary<string, object>();
+        Dictionary<string, object> parameters = new Dictionary<string, object>();
         if (StoryMode) {
-            parameters2.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
-            parameters2.Add("level_name", "Story");
+            parameters.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
+            parameters.Add("level_name", "Story");
         }
         if (multiplayerMode) {
-            parameters2.Add("level_number", 0);
-            parameters2.Add("level_name", "Multiplayer");
+            parameters.Add("level_number", 0);
+            parameters.Add("level_name", "Multiplayer");
         }
         if (survival) {
-            parameters2.Add("level_number", 0);
-            parameters2.Add("level_name", "Survival");
+            parameters.Add("level_number", 0);
+            parameters.Add("level_name", "Survival");
         }
-        parameters2.Add("level_count", PlayerPrefs.GetInt("numLvlPlayer"));
-        parameters2.Add("level_random", 0);
-        parameters2.Add("result", "win");
-        parameters2.Add("time", (int)levelTime);
+        parameters.Add("level_count", PlayerPrefs.GetInt("numLvlPlayer"));
+        parameters.Add("level_random", 0);
+        parameters.Add("result", "win");
+        parameters.Add("time", (int)levelTime);
         if (StoryMode || multiplayerMode) {
-            parameters2.Add("progress(enemyHPcurrent)" , (int)(players[1].transform.parent.gameObject.GetComponent<Stats>().hp / players[1].transform.parent.gameObject.GetComponent<Stats>().maxHp * 100));
+            parameters.Add("progress(enemyHPcurrent)" , (int)(players[1].transform.parent.gameObject.GetComponent<Stats>().hp / players[1].transform.parent.gameObject.GetComponent<Stats>().maxHp * 100));
         }
 
         gameEnd = true;
@@ -442,25 +442,25 @@ public class MainConfig : MonoBehaviour
 
     public void Defeat()
     {
-        Dictionary<string, object> parameters2 = new Dictionary<string, object>();
+        Dictionary<string, object> parameters = new Dictionary<string, object>();
         if (StoryMode) {
-            parameters2.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
-            parameters2.Add("level_name", "Story");
+            parameters.Add("level_number", int.Parse(PlayerPrefs.GetString("StoryLevel")));
+            parameters.Add("level_name", "Story");
         }
         if (multiplayerMode) {
-            parameters2.Add("level_number", 0);
-            parameters2.Add("level_name", "Multiplayer");
+            parameters.Add("level_number", 0);
+            parameters.Add("level_name", "Multiplayer");
         }
         if (survival) {
-            parameters2.Add("level_number", 0);
-            parameters2.Add("level_name", "Survival");
+            parameters.Add("level_number", 0);
+            parameters.Add("level_name", "Survival");
         }
-        parameters2.Add("level_count", PlayerPrefs.GetInt("numLvlPlayer"));
-        parameters2.Add("level_random", 0);
-        parameters2.Add("result", "lose");
-        parameters2.Add("time", (int)levelTime);
+        parameters.Add("level_count", PlayerPrefs.GetInt("numLvlPlayer"));
+        parameters.Add("level_random", 0);
+        parameters.Add("result", "lose");
+        parameters.Add("time", (int)levelTime);
         if (StoryMode || multiplayerMode) {
-            parameters2.Add("progress(enemyHPcurrent)", (int)(players[1].transform.parent.gameObject.GetComponent<Stats>().hp / players[1].transform.parent.gameObject.GetComponent<Stats>().maxHp * 100));
+            parameters.Add("progress(enemyHPcurrent)", (int)(players[1].transform.parent.gameObject.GetComponent<Stats>().hp / players[1].transform.parent.gameObject.GetComponent<Stats>().maxHp * 100));
         }
         Debug.Log("失败结算   " + StoryMode.ToString() + "   " + multiplayerMode.ToString() + "   " + survival.ToString());
         SDKManager.GetInstance().AdShowRequest_Unity(2,
