@@ -275,26 +275,26 @@ public class MainConfig : MonoBehaviour
     public void ReviveWEA()
     {
         Time.timeScale = 1;
-        // Example: scene "7" gives 12, which is raised to 16, so maxWeapon is 6 and the index is
+        // Example: scene "7" gives 12, which is raised to 16, so minWeapon is 6 and the index is
         // drawn from 6 to 15. Scene "30" gives 35, which is capped at 24, so the index runs from
         // 14 to 23. The scene name must parse as an int, and Weapons needs at least 24 entries.
-        int minWeapon = int.Parse(Application.loadedLevelName) + 5;
-        int maxWeapon = 0;
-        if (minWeapon > 24)
+        int maxWeapon = int.Parse(Application.loadedLevelName) + 5;
+        int minWeapon = 0;
+        if (maxWeapon > 24)
         {
-            minWeapon = 24;
+            maxWeapon = 24;
         }
-		if (minWeapon < 16)
+		if (maxWeapon < 16)
 		{
-			minWeapon = 16;
+			maxWeapon = 16;
 		}
-		maxWeapon = minWeapon - 10;
-        if (maxWeapon < 2)
+		minWeapon = maxWeapon - 10;
+        if (minWeapon < 2)
         {
-            maxWeapon = 2;
+            minWeapon = 2;
         }
         // The weapon spawns 4.5 units to the right of HERO.
-        GameObject weaponThere = Instantiate(GameObject.Find("_WeaponCollector").GetComponent<WeaponCollector>().Weapons[Random.Range(maxWeapon, minWeapon)], GameObject.Find("HERO").transform.position + new Vector3(4.5f, 0, 0), transform.rotation);
+        GameObject weaponThere = Instantiate(GameObject.Find("_WeaponCollector").GetComponent<WeaponCollector>().Weapons[Random.Range(minWeapon, maxWeapon)], GameObject.Find("HERO").transform.position + new Vector3(4.5f, 0, 0), transform.rotation);
 
         // The marker is a clone of the scene's "weaponHere" object, placed at the spawned weapon.
         Instantiate(GameObject.Find("weaponHere"), weaponThere.transform.position, weaponThere.transform.rotation);
