@@ -199,70 +199,68 @@ public class SDKManager : MonoBehaviour
         Debug.Log("展示广告  " + Type + "   " + param);
         if (Application.platform == RuntimePlatform.Android)
         {
+            using AndroidJavaClass ac = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            AndroidJavaObject currentActivity = ac.GetStatic<AndroidJavaObject>("currentActivity");
+            if (currentActivity != null)
             {
-                using AndroidJavaClass ac = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                AndroidJavaObject currentActivity = ac.GetStatic<AndroidJavaObject>("currentActivity");
-                if (currentActivity != null)
+                // Type codes are 1 and 2 for the banner, 11 and 22 for the native banner, 3
+                // for interstitials, 4 for full video, 5 for reward video, 33 for a native
+                // interstitial and 6 for splash. Any other value does nothing.
+                if (Type == 1)
                 {
-                    // Type codes are 1 and 2 for the banner, 11 and 22 for the native banner, 3
-                    // for interstitials, 4 for full video, 5 for reward video, 33 for a native
-                    // interstitial and 6 for splash. Any other value does nothing.
-                    if (Type == 1)
+                    //AD_Banner_Show
+                    currentActivity.Call("showBanner", 201);
+                }
+                else if (Type == 2)
+                {
+                    // This closes slot 201 and ignores param.
+                    currentActivity.Call("closeBanner", 201);
+                }
+                else if (Type == 11)
+                {
+                    currentActivity.Call("showNativeBanner", param);
+                }
+                else if (Type == 22)
+                {
+                    currentActivity.Call("closeNativeBanner", param);
+                }
+                else if (Type == 3)
+                {
+                    // Interstitials are rate-limited. After one is shown, further Type 3
+                    // requests are dropped until Update has counted more than 60 seconds.
+                    if (showReady == true)
                     {
-                        //AD_Banner_Show
-                        currentActivity.Call("showBanner", 201);
+                        currentActivity.Call("showInterstitialAd", param);
+                        showReady = false;
                     }
-                    else if (Type == 2)
+                    //AD_Interstitial_Show
+                }
+                else if (Type == 4)
+                {
+                    // 魅族 plays an interstitial in the full-video slot. 小米 registers no full
+                    // video, so the request returns without calling anything.
+                    if (symbol == "魅族")
                     {
-                        // This closes slot 201 and ignores param.
-                        currentActivity.Call("closeBanner", 201);
+                        currentActivity.Call("showInterstitialAd", param);
+                        return;
                     }
-                    else if (Type == 11)
+                    else if (symbol == "小米")
                     {
-                        currentActivity.Call("showNativeBanner", param);
+                        return;
                     }
-                    else if (Type == 22)
-                    {
-                        currentActivity.Call("closeNativeBanner", param);
-                    }
-                    else if (Type == 3)
-                    {
-                        // Interstitials are rate-limited. After one is shown, further Type 3
-                        // requests are dropped until Update has counted more than 60 seconds.
-                        if (showReady == true)
-                        {
-                            currentActivity.Call("showInterstitialAd", param);
-                            showReady = false;
-                        }
-                        //AD_Interstitial_Show
-                    }
-                    else if (Type == 4)
-                    {
-                        // 魅族 plays an interstitial in the full-video slot. 小米 registers no full
-                        // video, so the request returns without calling anything.
-                        if (symbol == "魅族")
-                        {
-                            currentActivity.Call("showInterstitialAd", param);
-                            return;
-                        }
-                        else if (symbol == "小米")
-                        {
-                            return;
-                        }
-                        currentActivity.Call("showFullVideo", param);
-                    }
-                    else if (Type == 5)
-                    {
-                        currentActivity.Call("showRewardVideo", param);
-                    }
-                    else if (Type == 33)
-                    {
-                        currentActivity.Call("showNativeInterstitialAd", param);
-                    }
-                    else if (Type == 6)
-                    {
-                        currentActivity.Call("showSplashAd");
-                    }
+                    currentActivity.Call("showFullVideo", param);
+                }
+                else if (Type == 5)
+                {
+                    currentActivity.Call("showRewardVideo", param);
+                }
+                else if (Type == 33)
+                {
+                    currentActivity.Call("showNativeInterstitialAd", param);
+                }
+                else if (Type == 6)
+                {
+                    currentActivity.Call("showSplashAd");
                 }
             }
         }
