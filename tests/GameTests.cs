@@ -9,14 +9,13 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One test a job of ../shared/jobs.md (its number in front), started as the example host starts
-/// it, then the rules that the jobs rest on.
+/// What the scripts do, started as the example host starts it, then the rules that this rests on.
 /// </summary>
-public class JobTests
+public class GameTests
 {
     readonly StringWriter output = new StringWriter();
 
-    public JobTests()
+    public GameTests()
     {
         EngineHost.Reset();
         Console.SetOut(output);
@@ -57,7 +56,6 @@ public class JobTests
         return PlayerPrefs.GetInt(key);
     }
 
-    // 1
     [Theory]
     [InlineData("story 3", 0)]
     [InlineData("story 4", 1)]
@@ -75,7 +73,6 @@ public class JobTests
         Assert.Equal(noads, Pref("noads"));
     }
 
-    // 2
     [Fact]
     public void Fight_UnlocksTheControlsAndStartsEveryFighterOnce()
     {
@@ -86,7 +83,6 @@ public class JobTests
         Assert.False(Config.startFight);
     }
 
-    // 3
     [Fact]
     public void StoryWin_ShowsTheVictoryScreenAdvancesTheLevelAndRewardsIt()
     {
@@ -98,7 +94,7 @@ public class JobTests
         Assert.Contains("activity.closeBanner(201)", printed);
     }
 
-    // 3, in survival, whose players may hold the hero alone
+    // In survival, whose players may hold the hero alone.
     [Fact]
     public void SurvivalWin_ShowsTheVictoryScreen()
     {
@@ -108,7 +104,6 @@ public class JobTests
         Assert.True(BeforeCamera("victoryMainPrefab"));
     }
 
-    // 4
     [Theory]
     [InlineData("chest", "b_destroyParent", "ChestOpenInGame(Clone)")]
     [InlineData("chest", "b_equip", "ChestOpenInGame(Clone)")]
@@ -123,7 +118,7 @@ public class JobTests
         Assert.Equal(button == "b_equip" ? "" + Pref("lastItem") : "", PlayerPrefs.GetString("weapon"));
     }
 
-    // 5, and the hero falls once
+    // The fallen hero is hit once more.
     [Theory]
     [InlineData(0, 1)]
     [InlineData(5, 5)]
@@ -136,7 +131,6 @@ public class JobTests
         Assert.Equal(kept, Pref("SurvDeath"));
     }
 
-    // 6
     [Fact]
     public void EnemyFall_CountsOnceAndItsSlotThenPointsAtTheHero()
     {
@@ -150,7 +144,6 @@ public class JobTests
         Assert.Same(Config.players[0], Config.players[1]);
     }
 
-    // 7
     [Fact]
     public void SurvivalCounter_ShowsTheDeaths()
     {
@@ -158,7 +151,6 @@ public class JobTests
         Assert.Equal("1", GameObject.Find("t_death").GetComponent<TextMesh>().text);
     }
 
-    // 8
     [Fact]
     public void PauseAndPlay_StopAndRunTime()
     {
@@ -172,7 +164,6 @@ public class JobTests
         Assert.Equal(999, GameObject.Find("pauseMenu").transform.localPosition.y);
     }
 
-    // 9
     [Fact]
     public void Exit_LoadsTheMenuWithInterstitial1001()
     {
@@ -182,7 +173,6 @@ public class JobTests
         Assert.Contains("activity.showInterstitialAd(1001)", printed);
     }
 
-    // 10
     [Theory]
     [InlineData("5", 6, 6)]
     [InlineData("25", 18, 22)]
@@ -192,7 +182,6 @@ public class JobTests
         Assert.InRange(int.Parse(Application.loadedLevelName), min, max);
     }
 
-    // 11
     [Theory]
     [InlineData("BMQD", "activity.showFullVideo(2001)")]
     [InlineData("小米", "activity.showInterstitialAd(1002)")]
@@ -206,7 +195,6 @@ public class JobTests
         Assert.Contains(ad, printed);
     }
 
-    // 12
     [Fact]
     public void ReceiveTwice_CreditsTheRewardThreeTimesInAll()
     {
@@ -215,7 +203,6 @@ public class JobTests
         Assert.Equal(3 * GetResources.MultiplayerWinGem, Pref("gem"));
     }
 
-    // 13
     [Theory]
     [InlineData("b_notNeed", 0)]
     [InlineData("b_receiveWeapon", 1)]
@@ -230,7 +217,7 @@ public class JobTests
         Assert.Equal(2 * weapons, EngineHost.objects.Count(found => found.name.StartsWith("weapon") && found.name.EndsWith("(Clone)") && found.transform.position.x == 1.5f));
     }
 
-    // 14, and the hero falls again after a revive
+    // The hero falls again after a revive.
     [Theory]
     [InlineData("b_receiveRevive")]
     [InlineData("b_notNeedRevive")]
@@ -251,7 +238,6 @@ public class JobTests
         Assert.True(Shown("defeatMainPrefab"));
     }
 
-    // 15
     [Fact]
     public void Tap_ShrinksTheButtonForAMomentInUnscaledTime()
     {
@@ -263,7 +249,6 @@ public class JobTests
         Assert.True(button.GetComponent<ButtonClickEffect>() == null && button.transform.localScale.x == 1);
     }
 
-    // 16
     [Fact]
     public void SdkManager_OneCopyIsKeptAcrossScenes()
     {
@@ -275,7 +260,7 @@ public class JobTests
         Assert.Equal(1, EngineHost.objects.Count(found => found.name == "SDKManager"));
     }
 
-    // 16, asked for from an Awake that runs before the manager's own
+    // Asked for from an Awake that runs before the manager's own.
     [Fact]
     public void SdkManager_GetInstanceBeforeItsAwakeReturnsTheScenesCopy()
     {
@@ -290,7 +275,6 @@ public class JobTests
         Assert.True(manager && SDKManager.GetInstance() == manager);
     }
 
-    // 17
     [Theory]
     [InlineData("BMQD", 5)]
     [InlineData("小米", 4)]
@@ -301,7 +285,6 @@ public class JobTests
         Assert.Equal(slots, printed.Split('\n').Count(line => line.StartsWith("activity.init")));
     }
 
-    // 18
     [Theory]
     [InlineData("BMQD", 1, 0, "showBanner(201)")]
     [InlineData("BMQD", 2, 0, "closeBanner(201)")]
@@ -324,7 +307,7 @@ public class JobTests
         Assert.Equal(call == "" ? "" : "activity." + call, string.Join(" ", calls));
     }
 
-    // 18: the interstitial's 60 s limit
+    // The interstitial's 60 s limit.
     [Fact]
     public void Interstitial_AfterOneIsShownWaitsMoreThan60Seconds()
     {
@@ -337,7 +320,6 @@ public class JobTests
         Assert.Equal(2, output.ToString().Split('\n').Count(line => line == "activity.showInterstitialAd(1001)"));
     }
 
-    // 19
     [Theory]
     [InlineData("1", true)]
     [InlineData("3", false)]
@@ -350,7 +332,6 @@ public class JobTests
         Assert.Equal(quits, EngineHost.quit);
     }
 
-    // 19
     [Fact]
     public void BackKey_HandsTheExitToTheActivityOnSomeChannels()
     {
@@ -359,7 +340,6 @@ public class JobTests
         Assert.True(EngineHost.quit);
     }
 
-    // 20
     [Theory]
     [InlineData("FreeGold", "", true)]
     [InlineData("custom", "custom", false)]
@@ -371,7 +351,6 @@ public class JobTests
         Assert.Equal(0, Pref("gold"));
     }
 
-    // 21, 24
     [Theory]
     [InlineData("DailyReward", GetResources.DailyRewardGold, GetResources.DailyRewardGem)]
     [InlineData("FreeDia", 0, 200)]
@@ -384,7 +363,6 @@ public class JobTests
         Assert.Equal("", SDKManager.GetInstance().videoState);
     }
 
-    // 22
     [Fact]
     public void FreeSpin_GrantsOneSectorsPrize()
     {
@@ -392,7 +370,6 @@ public class JobTests
         Assert.True(Pref("gold") > 0 ^ Pref("gem") > 0);
     }
 
-    // 23
     [Fact]
     public void ShopRefresh_DrawsEveryOfferAnew()
     {
@@ -432,7 +409,7 @@ public class JobTests
         Assert.Equal(cadence, string.Join(" ", asked));
     }
 
-    // 3 and 5 in multiplayer: one result each, and winCoef kept within 0 to 15.
+    // In multiplayer: one result each, and winCoef kept within 0 to 15.
     [Theory]
     [InlineData("Enemy1", 3, 4)]
     [InlineData("Enemy1", 15, 15)]
